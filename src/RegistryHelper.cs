@@ -175,13 +175,13 @@ namespace FMUpdater
 
             if (l_rkInstallLocation != null)
             {
-                return l_rkInstallLocation.GetValue(keyName).ToString();
+                return l_rkInstallLocation.GetValue(keyName)?.ToString();
             }
 
             l_rkInstallLocation = l_rkBase.OpenSubKey(wowKeyPath);
 
             if (l_rkInstallLocation != null)
-                return l_rkInstallLocation.GetValue(keyName).ToString();
+                return l_rkInstallLocation.GetValue(keyName)?.ToString();
             else
             {
                 //For .NET 4.0. 
