@@ -69,7 +69,7 @@ namespace FMUpdater.Tests
         }
 
         static string WithoutStandIn(string output) =>
-            string.Concat(output.Split('\n').Where(l => !l.StartsWith("Excel stand-in:")).Select(l => l + "\n")).TrimEnd('\n');
+            string.Join("\n", output.Split('\n').Where(l => !l.StartsWith("Excel stand-in:"))).TrimEnd('\n');
 
         [Fact]
         public void HelpPrintsUsageOnlyAndLogsIt()
