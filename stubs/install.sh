@@ -14,8 +14,8 @@ set_value() {
     mkdir -p "$key"
     printf '<values>\n<value name="%s" type="string">%s</value>\n</values>\n' "$2" "$3" > "$key/values.xml"
 }
-set_value "software/GARRETRA Institute Inc./Financial Management Add-In for Microsoft Office/5.3" InstallLocation "$addin"
-set_value "software/microsoft/office/15.0/excel/installroot" Path "$excel"
+set_value "SOFTWARE/GARRETRA Institute Inc./Financial Management Add-In for Microsoft Office/5.3" InstallLocation "$addin"
+set_value "Software/Microsoft/Office/15.0/Excel/InstallRoot" Path "$excel"
 
 mkdir -p "$addin" "$excel/Library"
 cp "$(dirname "$0")/FMRegisterUtility/bin/Debug/net48/FMRegisterUtility.exe" "$addin/"

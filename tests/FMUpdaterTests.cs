@@ -33,33 +33,18 @@ namespace FMUpdater.Tests
 
         static string Message(string name) => Resources.GetString(name);
 
-        static Process Start(string fileName, string arguments, string workingDirectory, string registry)
+        /// <summary>Runs a program in the test's folder and registry, and returns its console output.</summary>
+        string Execute(string fileName, string arguments)
         {
             var psi = new ProcessStartInfo(fileName, arguments)
             {
-                WorkingDirectory = workingDirectory,
+                WorkingDirectory = dir,
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
             };
-            psi.EnvironmentVariables["MONO_REGISTRY_PATH"] = registry;
+            psi.EnvironmentVariables["MONO_REGISTRY_PATH"] = Registry;
             psi.EnvironmentVariables["LD_LIBRARY_PATH"] = Path.Combine(Root, "stubs/lib");
-            return Process.Start(psi);
-        }
-
-        void Install(string xlaContent = "xla")
-        {
-            using (var p = Start("bash", $"\"{Root}/stubs/install.sh\" addin Excel", dir, Registry))
-            {
-                p.StandardOutput.ReadToEnd();
-                p.WaitForExit();
-                Assert.Equal(0, p.ExitCode);
-            }
-            if (xlaContent != null) File.WriteAllText(Xla, xlaContent);
-        }
-
-        string Run(string arguments = "")
-        {
-            using (var p = Start("mono", $"\"{Exe}\" {arguments}", dir, Registry))
+            using (var p = Process.Start(psi))
             {
                 string output = p.StandardOutput.ReadToEnd();
                 p.WaitForExit();
@@ -67,6 +52,14 @@ namespace FMUpdater.Tests
                 return output;
             }
         }
+
+        void Install(string xlaContent = "xla")
+        {
+            Execute("bash", $"\"{Root}/stubs/install.sh\" addin Excel");
+            if (xlaContent != null) File.WriteAllText(Xla, xlaContent);
+        }
+
+        string Run(string arguments = "") => Execute("mono", $"\"{Exe}\" {arguments}");
 
         static string WithoutStandIn(string output) =>
             string.Join("\n", output.Split('\n').Where(l => !l.StartsWith("Excel stand-in:"))).TrimEnd('\n');
