@@ -43,8 +43,7 @@ namespace FMUpdater
 
         /// <summary>
         /// regPath and regPathWow6432 are format strings with {0} filled by key. The fallback path
-        /// gets \InstallLocation appended, so it opens a subkey rather than the key named by
-        /// regPath.
+        /// regPathWow6432 is tried when regPath does not open.
         /// </summary>
         internal static RegistryKey GetHklmKey(string regPath, string regPathWow6432,
             string key, bool writable)
@@ -57,8 +56,7 @@ namespace FMUpdater
             {
                 // found this on a .NET 64 bit OS
                 registryKey = Registry.LocalMachine.OpenSubKey(String.Format
-                    (CultureInfo.InvariantCulture, regPathWow6432, key)
-                    + @"\InstallLocation", writable);
+                    (CultureInfo.InvariantCulture, regPathWow6432, key), writable);
             }
 
             // Returns null when neither path opens; callers must check before reading values.
@@ -82,10 +80,11 @@ namespace FMUpdater
             {
                 excelInstallRoot = String.Format(CultureInfo.InvariantCulture, StaticStrings.ExcelInstallRoot, v);
                 
-                // The opened key is never disposed; only its existence matters here.
+                // Only the key's existence matters here.
                 RegistryKey rk = Registry.LocalMachine.OpenSubKey(excelInstallRoot, false);
                 if (rk != null)
                 {
+                    rk.Close();
                     version = v;
                     Switcher.Write("IsExcel64bit: True");
                     return true;
@@ -113,9 +112,8 @@ namespace FMUpdater
 
             if (rkKey != null)
             {
-                // GetValue returns null when InstallLocation is missing, so ToString throws here;
-                // an empty string is returned only when no key opens.
-                fmLocation = rkKey.GetValue("InstallLocation").ToString();
+                // An empty string is returned when no key opens or InstallLocation is missing.
+                fmLocation = rkKey.GetValue("InstallLocation", "").ToString();
             }
             return fmLocation;
         }
@@ -134,7 +132,7 @@ namespace FMUpdater
                 RegistryKey rk = rkSoftware.OpenSubKey(keyPath);
                 if (rk != null)
                 {
-                    excelInstallLocation = rk.GetValue("Path").ToString();
+                    excelInstallLocation = rk.GetValue("Path", "").ToString();
 
 
 

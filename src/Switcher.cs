@@ -170,17 +170,19 @@ namespace FMUpdater
                                                     Path.Combine(fmDir, 
                                                      StaticStrings.FmRegApp),
                                                      "INSTALL53 SILENT");
-                // Output is redirected but never read. A child that fills the pipe buffer could
-                // block WaitForExit forever.
+                // Output is redirected and read to its end, so a child that fills the pipe buffer
+                // cannot block WaitForExit.
                 psi.RedirectStandardOutput = true;
                 psi.UseShellExecute = false;
 
                 Process p = Process.Start(psi);
+                p.StandardOutput.ReadToEnd();
                 p.WaitForExit();
 
                 // The exit code is only logged; a failing registration does not stop the add-in
                 // step.
                 int regCode = p.ExitCode;
+                p.Dispose();
 
                 Switcher.Write("FMRegisterUtility.exe exited with the following code "
                     + regCode.ToString()

@@ -46,10 +46,12 @@ namespace FMUpdater.Tests
             psi.EnvironmentVariables["LD_LIBRARY_PATH"] = Path.Combine(Root, "stubs/lib");
             using (var p = Process.Start(psi))
             {
-                string output = p.StandardOutput.ReadToEnd();
-                p.WaitForExit();
+                var output = p.StandardOutput.ReadToEndAsync();
+                bool exited = p.WaitForExit(60000);
+                if (!exited) p.Kill();
+                Assert.True(exited, fileName + " did not exit");
                 Assert.Equal(0, p.ExitCode);
-                return output;
+                return output.Result;
             }
         }
 
@@ -90,6 +92,19 @@ namespace FMUpdater.Tests
             Assert.Contains("Excel stand-in: AddIn.Installed = True: " + CopiedXla + "\n", output);
             Assert.Contains("RegisterXla exited with the following code 0\n" + Message("SuccessfulCompletion"), output);
             Assert.Equal(WithoutStandIn(output), Log.TrimEnd('\n'));
+        }
+
+        [Fact]
+        public void UtilityThatWritesMuchOutputDoesNotHangTheUpdate()
+        {
+            Install();
+            string utility = Path.Combine(AddinDir, "FMRegisterUtility.exe");
+            File.WriteAllText(utility, "#!/bin/sh\nhead -c 1000000 /dev/zero\n");
+            Execute("chmod", $"+x \"{utility}\"");
+            string output = Run();
+
+            Assert.Contains("FMRegisterUtility.exe exited with the following code 0\n", output);
+            Assert.EndsWith(Message("SuccessfulCompletion") + "\n", output);
         }
 
         [Fact]
