@@ -216,8 +216,8 @@ namespace FMUpdater
                 (Microsoft.Office.Interop.Excel.Application)Activator.CreateInstance(
                 Type.GetTypeFromCLSID(new Guid("00024500-0000-0000-C000-000000000046")));
                 app.Workbooks.Add(Missing.Value);
-                Excel.AddIn kitty = app.AddIns.Add(strExcelAddInFilename, true);
-                kitty.Installed = true;
+                Excel.AddIn addIn = app.AddIns.Add(strExcelAddInFilename, true);
+                addIn.Installed = true;
                 app.Quit();
                 // Releasing the COM object and running two collections with finalizers in between
                 // lets the Excel process exit instead of lingering.
