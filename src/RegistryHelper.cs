@@ -72,7 +72,7 @@ namespace FMUpdater
         /// </summary>
         internal static bool IsExcel64bit(out string version)
         {
-            string[] versions = new string[] { "15.0", "14.0", "12.0" };
+            string[] versions = new string[] { StaticStrings.Office15, StaticStrings.Office14, StaticStrings.Office12 };
             version = "";
 
             string excelInstallRoot = null;
